@@ -80,6 +80,46 @@ namespace SleddingChatTranslator
         /// </summary>
         static string LayoutKey => $"{Mod.ChatWidthPercent.Value}|{Mod.ChatHeightPercent.Value}|{Mod.ChatTextPercent.Value}|{Mod.ScrollEnabled.Value}|{Mod.ScrollSpeed.Value}|{Mod.HistoryLines.Value}|{Mod.ShowScrollbar.Value}|{Mod.UseRichText.Value}";
 
+        /// <summary>Runs once a frame: takes up a new box, applies a changed layout, keeps the
+        /// scrollbar and the indents right, and pins the newest line to the bottom.</summary>
+        internal static void Update()
+        {
+            var box = CurrentBox;
+            if (box == null) return;
+            if (box.Pointer != _boxPtr) OnNewBox(box);
+            string key = LayoutKey;
+            if (key != _appliedLayoutKey)
+            {
+                Apply(box);
+                _appliedLayoutKey = key;
+                _nextLog = Now + 0.5f;
+            }
+            KeepScrollbarVisible(box);
+            IndentOriginals(box);
+
+            var infos = box.ChatInformations;
+            int count = infos?.Count ?? 0;
+            IntPtr last = count > 0 && infos[count - 1] != null ? infos[count - 1].Pointer : IntPtr.Zero;
+            bool newLine = count != _lastCount || last != _lastChatPtr;
+            _lastCount = count;
+            _lastChatPtr = last;
+            bool chatOpen = false;
+            try { chatOpen = ChatManager.Instance.IsChatOpen; } catch { }
+            if (newLine && Mod.AutoScrollToBottom.Value && !chatOpen || Now < _forceSnapUntil) _snapFrames = Math.Max(_snapFrames, 3);
+            if (_snapFrames > 0)
+            {
+                _snapFrames--;
+                SnapToBottom(box);
+            }
+
+            if (_logPending && Now >= _nextLog)
+            {
+                _logPending = false;
+                Mod.Debug($"Chat box layout applied: rect={RectSize(box.BaseTransform)} input rect={RectSize(box.inputFieldTransform)} " +
+                    $"calcFont={box.CalculatedFontSize}");
+            }
+        }
+
         static void OnNewBox(UltimateChatBox box)
         {
             _boxPtr = box.Pointer;

@@ -53,6 +53,7 @@ internal static class Mod
     internal static Setting<bool> FallbackToGoogle;
     internal static Setting<bool> DeepLContext;
     internal static Setting<DeepLTone> DeepLFormality;
+    internal static Setting<string> Endpoint;       // config file only, not in the window
 
     // ---------------------------------------------------------------- [ChatBox]
     internal static Setting<bool> ScrollEnabled;
@@ -158,6 +159,9 @@ internal static class Mod
             "are translated better.");
         DeepLFormality = b.Bind("Engine", "DeepLFormality", DeepLTone.Casual,
             "DeepL: Default / Casual / Formal speech, for languages that have it (Japanese, German, French, Spanish ...).");
+        Endpoint = b.Bind("Engine", "Endpoint", "",
+            "Base URL (e.g. http://127.0.0.1:5080) that all three engines send their requests to instead of their own " +
+            "addresses, same paths. Blank = each engine's own address.");
 
         ScrollEnabled = b.Bind("ChatBox", "ScrollEnabled", true,
             "Scroll the chat box with the mouse wheel.");

@@ -301,7 +301,7 @@ internal sealed class SettingsWindow
     }
 
     // "auto,en,ko" -> [auto, en, ko] — the outgoing languages to cycle through, in list order.
-    private static List<string> CycleList() => Mod.OutgoingLanguageCycle.Value.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
+    internal static List<string> CycleList() => Mod.OutgoingLanguageCycle.Value.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
 
     private void DrawChatTab(float x, ref float y, float w)
     {
