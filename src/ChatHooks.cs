@@ -52,8 +52,13 @@ namespace SleddingChatTranslator
 
         static void OnReceived(string player, string message)
         {
+            if (Mod.IncomingEnabled.Value) TranslateReceived(player, message);
+            // Added after the translation took its context, which is the lines before this one.
             ChatContext.Add(message);
-            if (!Mod.IncomingEnabled.Value) return;
+        }
+
+        static void TranslateReceived(string player, string message)
+        {
             var infos = ChatBoxTweaks.CurrentBox?.ChatInformations;
             if (infos == null || infos.Count == 0) return;
             var line = infos[infos.Count - 1];
