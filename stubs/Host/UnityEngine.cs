@@ -67,10 +67,8 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
-        public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
 
         public override string ToString() => $"({x:0.00}, {y:0.00})";
     }
@@ -99,7 +97,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
         public float xMin => x;
-        public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 position => new(x, y);
