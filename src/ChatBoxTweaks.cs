@@ -103,9 +103,7 @@ namespace SleddingChatTranslator
             bool newLine = count != _lastCount || last != _lastChatPtr;
             _lastCount = count;
             _lastChatPtr = last;
-            bool chatOpen = false;
-            try { chatOpen = ChatManager.Instance.IsChatOpen; } catch { }
-            if (newLine && Mod.AutoScrollToBottom.Value && !chatOpen || Now < _forceSnapUntil) _snapFrames = Math.Max(_snapFrames, 3);
+            if (newLine && Mod.AutoScrollToBottom.Value && !ChatHooks.ChatOpen || Now < _forceSnapUntil) _snapFrames = Math.Max(_snapFrames, 3);
             if (_snapFrames > 0)
             {
                 _snapFrames--;

@@ -41,7 +41,7 @@ namespace SleddingChatTranslator
             _composition = ChatOpen ? Input.compositionString ?? "" : "";
         }
 
-        static bool ChatOpen
+        internal static bool ChatOpen
         {
             get
             {
