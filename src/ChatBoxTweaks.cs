@@ -39,6 +39,7 @@ namespace SleddingChatTranslator
         // (a translated line replacing an original) shows up below the view. Re-pinning it every few frames
         // right after a send catches that without fighting the player while they read the history.
         static IntPtr _lastChatPtr;
+        static string _lastText;
         static int    _snapFrames;
         static int    _snapLogs;
 
@@ -100,9 +101,12 @@ namespace SleddingChatTranslator
             var infos = box.ChatInformations;
             int count = infos?.Count ?? 0;
             IntPtr last = count > 0 && infos[count - 1] != null ? infos[count - 1].Pointer : IntPtr.Zero;
-            bool newLine = count != _lastCount || last != _lastChatPtr;
+            // A translation replacing the newest line counts as a new line.
+            string lastText = last != IntPtr.Zero ? infos[count - 1].DisplayMessage : null;
+            bool newLine = count != _lastCount || last != _lastChatPtr || lastText != _lastText;
             _lastCount = count;
             _lastChatPtr = last;
+            _lastText = lastText;
             if (newLine && Mod.AutoScrollToBottom.Value && !ChatHooks.ChatOpen || Now < _forceSnapUntil) _snapFrames = Math.Max(_snapFrames, 3);
             if (_snapFrames > 0)
             {

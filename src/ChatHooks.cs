@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using HarmonyLib;
 using Il2Cpp_Scripts.Systems.Chat;
 using UnityEngine;
@@ -17,6 +20,10 @@ namespace SleddingChatTranslator
         static readonly string[] ScriptLanguages = { "ko", "ja", "th", "el", "he" };
 
         static readonly ConcurrentQueue<Action> Pending = new();
+        /// <summary>Sent messages in the order typed; a null value is still being translated.</summary>
+        static readonly Queue<StrongBox<string>> Outbox = new();
+        /// <summary>The lines that show a translation in place of what was received.</summary>
+        static readonly HashSet<IntPtr> Replaced = new();
         static bool _resending;
         /// <summary>What the IME was still composing in the last frame while the chat was open.</summary>
         static string _composition = "";
@@ -72,6 +79,7 @@ namespace SleddingChatTranslator
                 line._Message_k__BackingField = shown;
                 line.DisplayMessage = shown;
                 line.UpdateText();
+                Replaced.Add(line.Pointer);
                 var box = ChatBoxTweaks.CurrentBox;
                 if (box == null) return;
                 box.isDirty = true;
@@ -83,7 +91,11 @@ namespace SleddingChatTranslator
         static bool OnSend(ref string message)
         {
             // The mod's own resend of a translation goes through unchanged.
-            if (_resending) return true;
+            if (_resending)
+            {
+                ChatContext.Add(message);
+                return true;
+            }
             ChatBoxTweaks.OnLocalSend();
             if (Mod.ImeFixEnabled.Value && _composition.Length > 0 && !(message ?? "").EndsWith(_composition, StringComparison.Ordinal))
             {
@@ -91,18 +103,37 @@ namespace SleddingChatTranslator
                 Mod.Debug("IME fix: put back the character that was still being composed");
             }
             _composition = "";
-            if (!Mod.OutgoingEnabled.Value || string.IsNullOrEmpty(message)) return true;
+            if (!Mod.OutgoingEnabled.Value || string.IsNullOrEmpty(message)) return Release(message);
             string prefix = Mod.RawPrefix.Value;
             if (!string.IsNullOrEmpty(prefix) && message.StartsWith(prefix, StringComparison.Ordinal))
             {
                 message = message.Substring(prefix.Length);
-                return true;
+                return Release(message);
             }
             string typed = message, target = Mod.OutgoingLanguage.Value;
-            return !Translate(ChatContext.Self, typed, target, r => Resend(!r.Ok || Same(r.Detected, target) ? typed
-                : Mod.OutgoingWithOriginal.Value
-                    ? Mod.OutgoingFormat.Value.Replace("{translated}", r.Text).Replace("{original}", Bilingual.Wrap(typed))
-                    : r.Text));
+            var slot = new StrongBox<string>();
+            if (!Translate(ChatContext.Self, typed, target, r =>
+            {
+                slot.Value = !r.Ok || Same(r.Detected, target) ? typed
+                    : Mod.OutgoingWithOriginal.Value
+                        ? Mod.OutgoingFormat.Value.Replace("{translated}", r.Text).Replace("{original}", Bilingual.Wrap(typed))
+                        : r.Text;
+                while (Outbox.Count > 0 && Outbox.Peek().Value != null) Resend(Outbox.Dequeue().Value);
+            })) return Release(typed);
+            Outbox.Enqueue(slot);
+            return false;
+        }
+
+        /// <summary>Lets a message go out now (true), or queues it behind the earlier ones still being translated.</summary>
+        static bool Release(string text)
+        {
+            if (Outbox.Count == 0 || text == null)
+            {
+                ChatContext.Add(text);
+                return true;
+            }
+            Outbox.Enqueue(new StrongBox<string>(text));
+            return false;
         }
 
         static void Resend(string text)
@@ -120,7 +151,7 @@ namespace SleddingChatTranslator
         /// </summary>
         static bool Translate(string player, string text, string target, Action<TranslationResult> done)
         {
-            if (OnlyJamo(text) || RepeatedSyllable(text) && !Mod.TranslateRepeatedSyllables.Value) return false;
+            if (!text.Any(char.IsLetter) || OnlyJamo(text) || RepeatedSyllable(text) && !Mod.TranslateRepeatedSyllables.Value) return false;
             string hint = ChatContext.Hint(player, text) ?? Array.Find(ScriptLanguages, l => ChatContext.ScriptSaysLanguage(text, l));
             if (Same(hint, target)) return false;
             TranslationService.TranslateAsync(text, target, hint).ContinueWith(t =>
@@ -177,7 +208,7 @@ namespace SleddingChatTranslator
             foreach (var ci in box.ChatInformations)
             {
                 if (ci?.chatText == null || !RectTransformUtility.RectangleContainsScreenPoint(ci.chatText.rectTransform, mouse)) continue;
-                original = MessageFormatter.GetOriginal(ci.DisplayMessage);
+                original = Replaced.Contains(ci.Pointer) ? MessageFormatter.GetOriginal(ci.DisplayMessage) : null;
                 break;
             }
             if (string.IsNullOrEmpty(original)) return;

@@ -60,6 +60,52 @@ namespace SleddingChatTranslator.Tests
         }
 
         [Fact]
+        public void TextWithoutLetters_IsLeftAsItIs_InBothDirections()
+        {
+            var output = new StringWriter();
+            using var host = Helpers.Host(output);
+            Mod.OutgoingEnabled.Value = true;
+            int before = Helpers.Server.Requests.Count;
+            host.Run("recv Ann 123");
+            host.Run("recv Max ");
+            host.Run("say :)");
+            host.Wait(200);
+            Assert.Equal(before, Helpers.Server.Requests.Count);
+            Assert.Equal(new[] { "Ann: 123", "Max: ", "You: :)" }, host.Lines()[^3..]);
+            Assert.Equal("sent: :)\n", output.ToString());
+        }
+
+        [Fact]
+        public void SentMessages_GoOutInTheOrderTyped()
+        {
+            var output = new StringWriter();
+            using var host = Helpers.Host(output);
+            Mod.OutgoingEnabled.Value = true;
+            host.Run("say 고마워 친구");
+            host.Run("say \\안녕");
+            Assert.Equal("", output.ToString());
+            host.Until(() => output.ToString().Contains("안녕"));
+            Assert.Equal("sent: thanks friend\nsent: 안녕\n", output.ToString());
+        }
+
+        [Fact]
+        public void SentMessage_JoinsTheDeepLContext_OnceItGoesOut()
+        {
+            using var host = Helpers.Host();
+            Mod.Engine.Value = TranslationEngine.DeepL;
+            ApiKeys.Set(Mod.DeepLKey, "deepl-key:fx");
+            Mod.OutgoingEnabled.Value = true;
+            ChatContext.ClearRecent();
+            host.Run("recv Dan hello");
+            host.Run("say 고마워 친구");
+            host.Until(() => host.Lines().Last() == "You: thanks friend");
+            host.Run("recv Dan good game");
+            host.Until(() => Helpers.Server.Requests.Any(r => r.Text == "good game"));
+            Assert.Equal("hello", Helpers.Server.Requests.Last(r => r.Text == "고마워 친구").Context);
+            Assert.Equal("hello\nthanks friend", Helpers.Server.Requests.Last(r => r.Text == "good game").Context);
+        }
+
+        [Fact]
         public void SentMessage_GoesOutAsTyped_WhenTheTranslationTimesOut()
         {
             var silent = new TcpListener(IPAddress.Loopback, 0);
@@ -88,6 +134,20 @@ namespace SleddingChatTranslator.Tests
             host.Run(string.Create(CultureInfo.InvariantCulture, $"mouse {rect.x + 5} {1080 - rect.y - rect.height / 2}"));
             Assert.Contains(UnityEngine.GUI.Drawn, c => c.Kind == "Box" && c.Text == "thanks");
             host.Run("chat close");
+            Assert.DoesNotContain(UnityEngine.GUI.Drawn, c => c.Kind == "Box");
+        }
+
+        [Fact]
+        public void Hover_ShowsNoOriginal_ForALineTheModDidNotReplace()
+        {
+            using var host = Helpers.Host();
+            Mod.OriginalMode.Value = OriginalDisplay.Hover;
+            host.Run("recv Bob good game friend");
+            host.Run("recv Ann 친구");
+            host.Until(() => host.Lines()[^2] != "Bob: good game friend");
+            host.Run("chat open");
+            var rect = host.Chat.chatBox.ChatInformations.Last().chatText.rectTransform.rect;
+            host.Run(string.Create(CultureInfo.InvariantCulture, $"mouse {rect.x + 5} {1080 - rect.y - rect.height / 2}"));
             Assert.DoesNotContain(UnityEngine.GUI.Drawn, c => c.Kind == "Box");
         }
 

@@ -105,5 +105,21 @@ namespace SleddingChatTranslator.Tests
             host.Wait(50);
             Assert.Equal(0, box.ChatContentBox.anchoredPosition.y);
         }
+
+        [Fact]
+        public void TranslationReplacingTheNewestLine_IsPinnedToTheBottom()
+        {
+            using var host = Helpers.Host();
+            Mod.OriginalMode.Value = OriginalDisplay.Below;
+            Mod.IncomingEnabled.Value = false;
+            for (int i = 0; i < 20; i++) host.Run("recv Cat line " + i);
+            Mod.IncomingEnabled.Value = true;
+            Time.Skipped += 5;   // past any send's pinning
+            host.Run("recv Bob good game friend");
+            host.Until(() => host.Lines().Last() != "Bob: good game friend");
+            host.Wait(100);
+            var box = host.Chat.chatBox;
+            Assert.Equal(box.bottomContentPosition.y, box.ChatContentBox.anchoredPosition.y);
+        }
     }
 }
