@@ -96,13 +96,15 @@ namespace SleddingChatTranslator.Tests
             ApiKeys.Set(Mod.DeepLKey, "deepl-key:fx");
             Mod.OutgoingEnabled.Value = true;
             ChatContext.ClearRecent();
+            int before = Helpers.Server.Requests.Count;
             host.Run("recv Dan hello");
             host.Run("say 고마워 친구");
             host.Until(() => host.Lines().Last() == "You: thanks friend");
             host.Run("recv Dan good game");
-            host.Until(() => Helpers.Server.Requests.Any(r => r.Text == "good game"));
-            Assert.Equal("hello", Helpers.Server.Requests.Last(r => r.Text == "고마워 친구").Context);
-            Assert.Equal("hello\nthanks friend", Helpers.Server.Requests.Last(r => r.Text == "good game").Context);
+            host.Until(() => Helpers.Server.Requests.Skip(before).Any(r => r.Text == "good game"));
+            var seen = Helpers.Server.Requests.Skip(before).ToArray();
+            Assert.Equal("hello", seen.Single(r => r.Text == "고마워 친구").Context);
+            Assert.Equal("hello\nthanks friend", seen.Single(r => r.Text == "good game").Context);
         }
 
         [Fact]
