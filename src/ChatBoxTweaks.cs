@@ -100,9 +100,10 @@ namespace SleddingChatTranslator
 
             var infos = box.ChatInformations;
             int count = infos?.Count ?? 0;
-            IntPtr last = count > 0 && infos[count - 1] != null ? infos[count - 1].Pointer : IntPtr.Zero;
+            var newest = count > 0 ? infos[count - 1] : null;
+            IntPtr last = newest != null ? newest.Pointer : IntPtr.Zero;
             // A translation replacing the newest line counts as a new line.
-            string lastText = last != IntPtr.Zero ? infos[count - 1].DisplayMessage : null;
+            string lastText = newest?.DisplayMessage;
             bool newLine = count != _lastCount || last != _lastChatPtr || lastText != _lastText;
             _lastCount = count;
             _lastChatPtr = last;
