@@ -104,16 +104,20 @@ namespace SleddingChatTranslator
 
         internal static string GetOriginal(string shownMessage)
         {
-            // Empty input returns null early, since an empty string is contained in every key and
-            // would match the first entry.
+            // Empty input returns null early: an empty line holds no stored translation.
             if (string.IsNullOrEmpty(shownMessage)) return null;
             if (Originals.TryGetValue(shownMessage, out var exact)) return exact;
-            // the shown line may differ slightly from what was stored, so fall back to a
-            // substring match in either direction.
+            // the shown line may carry more than was stored (an indent tag, say), so fall back to
+            // the longest non-empty stored line that it contains.
+            string found = null;
+            int foundLength = 0;
             foreach (var kv in Originals)
-                if (shownMessage.Contains(kv.Key) || kv.Key.Contains(shownMessage))
-                    return kv.Value;
-            return null;
+                if (kv.Key.Length > foundLength && shownMessage.Contains(kv.Key))
+                {
+                    found = kv.Value;
+                    foundLength = kv.Key.Length;
+                }
+            return found;
         }
 
         private static void Remember(string shown, string original)
