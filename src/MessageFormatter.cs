@@ -104,7 +104,7 @@ namespace SleddingChatTranslator
 
         internal static string GetOriginal(string shownMessage)
         {
-            // Empty input returns null early: an empty line holds no stored translation.
+            // Empty input returns null early.
             if (string.IsNullOrEmpty(shownMessage)) return null;
             if (Originals.TryGetValue(shownMessage, out var exact)) return exact;
             // the shown line may carry more than was stored (an indent tag, say), so fall back to
