@@ -359,8 +359,8 @@ namespace SleddingChatTranslator
             tmp.ForceMeshUpdate(true, true);   // also fills the character info read below
             // Finds where the message starts in the rendered text. If UpdateText did not put it
             // there verbatim, nothing is changed.
-            int marker = (tmp.text ?? "").IndexOf(spaced, StringComparison.Ordinal);
-            if (marker < 0) return;
+            int messageAt = (tmp.text ?? "").IndexOf(spaced, StringComparison.Ordinal);
+            if (messageAt < 0) return;
 
             var info = tmp.textInfo;
             var chars = info.characterInfo;
@@ -370,7 +370,7 @@ namespace SleddingChatTranslator
             for (int k = 0; k < info.characterCount && k < chars.Length; k++)
             {
                 var c = chars[k];
-                if (c.index < marker || !c.isVisible) continue;
+                if (c.index < messageAt || !c.isVisible) continue;
                 indentX = c.origin;
                 break;
             }

@@ -166,7 +166,7 @@ namespace SleddingChatTranslator
         {
             // An unknown key is returned as-is, so a missing entry shows its key instead of
             // failing.
-            if (!S.TryGetValue(key, out var entry)) return key;
+            if (!Strings.TryGetValue(key, out var entry)) return key;
             // Lang is re-evaluated on every call, so the window follows a game language change
             // within about a second.
             switch (Lang)
@@ -183,7 +183,7 @@ namespace SleddingChatTranslator
         internal static string Translate(string key, object arg) => Translate(key).Replace("{0}", arg?.ToString());
 
         /// <summary>
-        /// Constructor arguments go in the order en, ko, ja, zhCN, zhTW, matching the columns of S.
+        /// Constructor arguments go in the order en, ko, ja, zhCN, zhTW, matching the columns of Strings.
         /// Swapping two shows the wrong language.
         /// </summary>
         private readonly struct Entry
@@ -199,7 +199,7 @@ namespace SleddingChatTranslator
         /// Key lookup is case-sensitive. Entries containing "{0}" are meant for Translate(key,
         /// arg), which replaces only that exact placeholder.
         /// </summary>
-        private static readonly Dictionary<string, Entry> S = new()
+        private static readonly Dictionary<string, Entry> Strings = new()
         {
             ["title"] = new Entry("Chat Translator", "채팅 번역 설정", "チャット翻訳", "聊天翻译", "聊天翻譯"),
 

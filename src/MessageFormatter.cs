@@ -77,9 +77,9 @@ namespace SleddingChatTranslator
             {
                 // Brightness is scaled to one grey byte, e.g. 0.5 gives 127, "7F" and #7F7F7F.
                 // Values outside 0..1 are clamped.
-                int byte16 = (int)(Mod.OriginalBrightness.Value * 255f);
-                if (byte16 < 0) byte16 = 0; if (byte16 > 255) byte16 = 255;
-                string hex = byte16.ToString("X2");
+                int gray = (int)(Mod.OriginalBrightness.Value * 255f);
+                if (gray < 0) gray = 0; if (gray > 255) gray = 255;
+                string hex = gray.ToString("X2");
                 // The newline sits inside a line-height tag, so only the gap between the
                 // translation and the original follows OriginalLineSpacing.
                 if (below)

@@ -235,12 +235,12 @@ internal sealed class SettingsWindow
         {   // appearance: three mutually exclusive modes
             Label(new Rect(x, y, LabelW, RowH), Localizer.Translate("orig.show"), _label);
             var modes = new[] { OriginalDisplay.Below, OriginalDisplay.Inline, OriginalDisplay.Hover };
-            string[] budget = { Localizer.Translate("orig.below"), Localizer.Translate("orig.inline"), Localizer.Translate("orig.hover") };
+            string[] modeNames = { Localizer.Translate("orig.below"), Localizer.Translate("orig.inline"), Localizer.Translate("orig.hover") };
             float bw = (w - LabelW) / 3;
             for (int m = 0; m < 3; m++)
             {
-                bool on0 = Mod.OriginalMode.Value == modes[m];
-                if (Button(new Rect(x + LabelW + bw * m, y + 2, bw - 6, DropItemH), budget[m], on0 ? _tabOn : _button))
+                bool on = Mod.OriginalMode.Value == modes[m];
+                if (Button(new Rect(x + LabelW + bw * m, y + 2, bw - 6, DropItemH), modeNames[m], on ? _tabOn : _button))
                     Mod.OriginalMode.Value = modes[m];
             }
             y += RowH;
@@ -689,7 +689,7 @@ internal sealed class SettingsWindow
         // Every incoming language other than "ko" shows the Korean original under an English line.
         // "ko" swaps the pair.
         bool english = !string.Equals(Mod.IncomingLanguage.Value, "ko", StringComparison.OrdinalIgnoreCase);
-        string lang = english ? "Nice jump!" : "좋은 점프였어!";
+        string translated = english ? "Nice jump!" : "좋은 점프였어!";
         string orig = english ? "좋은 점프였어!" : "Nice jump!";
         bool rich = Mod.UseRichText.Value;
         // The main text scales from a chat-text size of 18, so the preview follows the
@@ -703,7 +703,7 @@ internal sealed class SettingsWindow
         int gray = Mathf.Clamp((int)(Mod.OriginalBrightness.Value * 255), 0, 255);
         string hex = gray.ToString("X2");
         string grayHex = "#" + hex + hex + hex;
-        string line = lang;
+        string line = translated;
         if (Mod.ShowMarker.Value && !string.IsNullOrEmpty(Localizer.Marker))
             line += rich ? $" <size={Mathf.Max(8, Mathf.RoundToInt(mainSize * 0.6f))}><color=#7FA6D6>{Localizer.Marker}</color></size>" : " " + Localizer.Marker;
         if (mode == OriginalDisplay.Inline) line += rich ? $" <size={originalSize}><color={grayHex}>{orig}</color></size>" : " (" + orig + ")";
