@@ -328,7 +328,7 @@ namespace SleddingChatTranslator
                 var ci = infos[i];
                 if (ci == null) continue;
                 string display = ci.DisplayMessage;
-                if (display == null || !display.Contains("\n</line-height>")) continue;   // one line of text
+                if (display == null || !display.Contains(LineHeightNewline)) continue;   // one line of text
 
                 if (_indented.TryGetValue(ci.Pointer, out float done) && Mathf.Abs(done - fontSize) < 0.01f) continue;
                 _indented[ci.Pointer] = fontSize;
@@ -342,7 +342,7 @@ namespace SleddingChatTranslator
         }
 
         const string LeadSpaces = "  ";   // put in front of the message body
-        const string LineHeightNewline = "\n</line-height>";
+        const string LineHeightNewline = MessageFormatter.BelowTag;
 
         static void Indent(UltimateChatBox box, UltimateChatBox.ChatInformation ci)
         {

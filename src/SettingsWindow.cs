@@ -163,13 +163,12 @@ internal sealed class SettingsWindow
         float right = _rect.xMax - Pad;
         float closeX = right - 34;
         float langX = closeX - 8 - LabelW;                   // language picker, left of the close button
-        const float selectGap = 6;
-        float scaleX = langX - selectGap - 84;               // scale picker, left of the language picker
+        float scaleX = langX - Gap - 84;                     // scale picker, left of the language picker
         float titleW = scaleX - x - 4;                       // title gets whatever is left
         Label(new Rect(x, y, titleW, 34), Localizer.Translate("title"), _title);
         // Without styles, 200 is used as the title width to place the version label.
         float titleWidth = _title != null ? _title.CalcSize(new GUIContent(Localizer.Translate("title"))).x : 200;
-        Label(new Rect(x + titleWidth + 10, y + 8, ValueW, 24), "v0.1.0", _small);
+        Label(new Rect(x + titleWidth + 10, y + 8, ValueW, 24), "v" + Mod.Version, _small);
         var scaleCell = new Rect(scaleX, y + 2, 84, 30);
         bool scaleOpen = _dropTarget == ScaleText;
         if (Button(scaleCell, Mod.UiScale.Value + "%" + (scaleOpen ? " ▲" : " ▼")))
@@ -240,7 +239,7 @@ internal sealed class SettingsWindow
             for (int m = 0; m < 3; m++)
             {
                 bool on = Mod.OriginalMode.Value == modes[m];
-                if (Button(new Rect(x + LabelW + bw * m, y + 2, bw - 6, DropItemH), modeNames[m], on ? _tabOn : _button))
+                if (Button(new Rect(x + LabelW + bw * m, y + 2, bw - Gap, DropItemH), modeNames[m], on ? _tabOn : _button))
                     Mod.OriginalMode.Value = modes[m];
             }
             y += RowH;
@@ -338,7 +337,7 @@ internal sealed class SettingsWindow
         for (int i = 0; i < engines.Length; i++)
         {
             bool on = Mod.Engine.Value == engines[i];
-            if (Button(new Rect(x + ew * i, y + 2, ew - 6, DropItemH), engineNames[i], on ? _tabOn : _button))
+            if (Button(new Rect(x + ew * i, y + 2, ew - Gap, DropItemH), engineNames[i], on ? _tabOn : _button))
             {
                 Mod.Engine.Value = engines[i];
                 // The cache is cleared whenever the engine, the DeepL tone or a key changes, so
@@ -418,7 +417,7 @@ internal sealed class SettingsWindow
             bool on = Mod.DeepLFormality.Value == tones[i];
             // Clicking the tone that is already active does nothing, so it doesn't empty the
             // cache.
-            if (Button(new Rect(x + LabelW + tw * i, y + 2, tw - 6, DropItemH), toneNames[i], on ? _tabOn : _button) && !on)
+            if (Button(new Rect(x + LabelW + tw * i, y + 2, tw - Gap, DropItemH), toneNames[i], on ? _tabOn : _button) && !on)
             {
                 Mod.DeepLFormality.Value = tones[i];
                 TranslationService.ClearCache();
