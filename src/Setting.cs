@@ -4,7 +4,7 @@ namespace SleddingChatTranslator
 {
     /// <summary>
     /// Named setting backed by a getter and a setter. A change bumps Mod.SettingsVersion
-    /// and marks the translation backend dirty.
+    /// and marks the settings backend dirty.
     /// </summary>
     internal sealed class Setting<T>
     {
