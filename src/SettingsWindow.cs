@@ -51,14 +51,14 @@ internal sealed class SettingsWindow
     private const float DropItemH = 32;
 
     // Language pickers (incoming and outgoing): each language with its code.
-    private static readonly (string value, string display)[] LanguageItems = Langs.All.Select(l => (l.Item1, l.Item2 + "  (" + l.Item1 + ")")).ToArray();
+    private static readonly (string value, string display)[] LanguageItems = Langs.All.Select(l => (l.Code, l.Name + "  (" + l.Code + ")")).ToArray();
     /// <summary>
     /// Rebuilt on each open so the "auto" entry is worded in the current UI language.
     /// </summary>
     private static (string value, string display)[] UiLanguageChoices()
     {
         // "auto" first, then every UI language.
-        return new[] { ("auto", Localizer.Translate("ui.auto.item")) }.Concat(Localizer.UiLanguages.Select(l => (l.Item1, l.Item2))).ToArray();
+        return new[] { ("auto", Localizer.Translate("ui.auto.item")) }.Concat(Localizer.UiLanguages.Select(l => (l.Code, l.Label))).ToArray();
     }
 
     /// <summary>
@@ -180,8 +180,8 @@ internal sealed class SettingsWindow
 
         var langCell = new Rect(langX, y + 2, LabelW, 30);
         // When the current UI language isn't in the list, the label shows "English".
-        int langIndex = Array.FindIndex(Localizer.UiLanguages, l => l.Item1 == Localizer.Lang);
-        string langName = langIndex >= 0 ? Localizer.UiLanguages[langIndex].Item2 : "English";
+        int langIndex = Array.FindIndex(Localizer.UiLanguages, l => l.Code == Localizer.Lang);
+        string langName = langIndex >= 0 ? Localizer.UiLanguages[langIndex].Label : "English";
         string langLabel = "UI: " + (Localizer.IsAuto ? Localizer.Translate("ui.auto") + " (" + langName + ")" : langName);
         bool langOpen = _dropTarget == Mod.UiLanguage;
         if (Button(langCell, langLabel + (langOpen ? "  ▲" : "  ▼")))
