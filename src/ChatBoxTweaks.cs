@@ -73,6 +73,16 @@ namespace SleddingChatTranslator
             }
         }
 
+        /// <summary>Whether the chat input is open; false while there is no ChatManager.</summary>
+        internal static bool ChatOpen
+        {
+            get
+            {
+                try { return ChatManager.Instance != null && ChatManager.Instance.IsChatOpen; }
+                catch { return false; }
+            }
+        }
+
         static float Now => Time.realtimeSinceStartup;
 
         /// <summary>
@@ -108,7 +118,7 @@ namespace SleddingChatTranslator
             _lastCount = count;
             _lastChatPtr = last;
             _lastText = lastText;
-            if (newLine && Mod.AutoScrollToBottom.Value && !ChatHooks.ChatOpen || Now < _forceSnapUntil) _snapFrames = Math.Max(_snapFrames, 3);
+            if (newLine && Mod.AutoScrollToBottom.Value && !ChatOpen || Now < _forceSnapUntil) _snapFrames = Math.Max(_snapFrames, 3);
             if (_snapFrames > 0)
             {
                 _snapFrames--;
@@ -258,11 +268,9 @@ namespace SleddingChatTranslator
         static void KeepScrollbarVisible(UltimateChatBox box)
         {
             if (!WantScrollbar) return;
-            bool chatOpen = false;
-            try { chatOpen = ChatManager.Instance != null && ChatManager.Instance.IsChatOpen; } catch { }
             // While the chat is closed, the scrollbar is hidden through its alpha and toggle, not
             // by deactivating objects.
-            if (!chatOpen)
+            if (!ChatOpen)
             {
                 var cgClosed = box.scrollbarCanvasGroup;
                 if (cgClosed != null && cgClosed.alpha > 0f) cgClosed.alpha = 0f;

@@ -45,16 +45,7 @@ namespace SleddingChatTranslator
         internal static void Update()
         {
             while (Pending.TryDequeue(out var apply)) apply();
-            _composition = ChatOpen ? Input.compositionString ?? "" : "";
-        }
-
-        internal static bool ChatOpen
-        {
-            get
-            {
-                try { return ChatManager.Instance != null && ChatManager.Instance.IsChatOpen; }
-                catch { return false; }
-            }
+            _composition = ChatBoxTweaks.ChatOpen ? Input.compositionString ?? "" : "";
         }
 
         static void OnReceived(string player, string message)
@@ -200,7 +191,7 @@ namespace SleddingChatTranslator
         /// <summary>OnGUI: in Hover mode, while the chat is open, the original of the line under the mouse.</summary>
         internal static void DrawHover()
         {
-            if (Mod.OriginalMode.Value != OriginalDisplay.Hover || !ChatOpen) return;
+            if (Mod.OriginalMode.Value != OriginalDisplay.Hover || !ChatBoxTweaks.ChatOpen) return;
             var box = ChatBoxTweaks.CurrentBox;
             if (box == null) return;
             Vector2 mouse = Input.mousePosition;
